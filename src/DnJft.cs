@@ -424,6 +424,29 @@ namespace DnJft
 	        return ret;
     	} // DnJft_GetLastError
 
+	    /// <summary>
+	    /// Declares DnVarDef.VarName under DnVarDef.AliasName and records the result as the last
+	    /// error, number and message inside one lock. Returns the number.
+	    /// </summary>
+	    public DNJFT_RETURN_VALUE DnJft_DeclareVar(DNJFT_VAR_DEF DnVarDef)
+	    {
+		    DNJFT_RETURN_VALUE ret = (DNJFT_RETURN_VALUE)DnJft_DeclareVarInt(DnVarDef.AliasName, DnVarDef.VarName);
+
+		    /* enter critical section */
+	        while(System.Threading.Interlocked.Decrement(ref LastErrorSema)!=0)
+       	    {
+		        System.Threading.Interlocked.Increment(ref LastErrorSema);
+		        Module1.Sleep(0);
+	        }//while
+
+	        LastErrorNr = ret;
+	        LastErrorMsg = (ret == DNJFT_RETURN_VALUE.DNJFT_FUNCTION_PASSED) ? "No error" : ret.ToString();
+
+	        /* leave critical section */
+        System.Threading.Interlocked.Increment(ref LastErrorSema);
+	        return ret;
+	    } // DnJft_DeclareVar
+
 	    /* Dispose(bool disposing) executes in two distinct scenarios.
 	     * If disposing equals true, the method has been called directly
 	     * or indirectly by a user's code. Managed and unmanaged resources

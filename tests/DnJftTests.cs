@@ -24,6 +24,20 @@ public class DnJftClsTests
         Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_FUNCTION_PASSED, jft.DnJft_GetLastError(ref msg));
         Assert.Equal("No error", msg);
     }
+
+    [Fact]
+    public void DeclareVarRecordsItsResultAsTheLastError()
+    {
+        using var jft = new DnJftCls();
+        string msg = null;
+        Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_FUNCTION_PASSED, jft.DnJft_DeclareVar(new DNJFT_VAR_DEF { AliasName = "TestAliasA", VarName = "VarA" }));
+        Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_FUNCTION_PASSED, jft.DnJft_DeclareVar(new DNJFT_VAR_DEF { AliasName = "TestAliasB", VarName = "VarB" }));
+        Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_FUNCTION_PASSED, jft.DnJft_GetLastError(ref msg));
+        Assert.Equal("No error", msg);
+        Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_ALIAS_EXISTING, jft.DnJft_DeclareVar(new DNJFT_VAR_DEF { AliasName = "TestAliasA", VarName = "VarC" }));
+        Assert.Equal(DNJFT_RETURN_VALUE.DNJFT_ALIAS_EXISTING, jft.DnJft_GetLastError(ref msg));
+        Assert.Equal("DNJFT_ALIAS_EXISTING", msg);
+    }
 }
 
 public class DnUProcApiClsTests
