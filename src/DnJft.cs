@@ -478,6 +478,11 @@ namespace DnJft
             Dispose(true);
             System.GC.SuppressFinalize(this);
 	    }
+
+	    ~DnJftCls()
+	    {
+		    Dispose(false);
+	    } // ~DnJftCls
     } // DnJftCls
 
     public class DnUProcApiCls : IDisposable
@@ -668,5 +673,10 @@ namespace DnJft
 		    Dispose( true );
 		    System.GC.SuppressFinalize(this);
 	    } // Dispose
+
+	    ~DnUProcApiCls()
+	    {
+		    Dispose(false);
+	    } // ~DnUProcApiCls
     } // DnUProcApiCls
 }//namespace
