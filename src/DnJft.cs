@@ -338,7 +338,7 @@ namespace DnJft
 
         // The converted buffers are freed right after this call, so they are only valid for its
         // duration.
-        int res = Module1.jft_DeclareVar(DnAlias2, DnVarName2);
+        int res = DnJftNative.jft_DeclareVar(DnAlias2, DnVarName2);
 
 	    // Free converted string
 	    if (DnAlias2 != null)
@@ -358,7 +358,7 @@ namespace DnJft
 	    {
             // The block is 16 bytes, and the four writes below fill offsets 0, 4, 8 and 12
             // exactly. Any new field needs a larger allocation.
-            mBase = (DnJftBase*)Module1.@new(Convert.ToUInt32(16));
+            mBase = (DnJftBase*)System.Runtime.InteropServices.NativeMemory.Alloc(Convert.ToUInt32(16));
 		    if(mBase!=null)
 		    {
 			    *(int*)mBase=1;
@@ -374,7 +374,7 @@ namespace DnJft
 	    {
 		    if(mBase!=null)
 		    {
-			    Module1.delete(mBase);
+			    System.Runtime.InteropServices.NativeMemory.Free(mBase);
 			    mBase=null;
 		    }
 		    return ;
@@ -384,7 +384,7 @@ namespace DnJft
 	    {
 		    if(mBase!=null)
 		    {
-			    Module1.delete(mBase);
+			    System.Runtime.InteropServices.NativeMemory.Free(mBase);
 			    mBase=null;
 		    }
 		    return;
@@ -413,7 +413,7 @@ namespace DnJft
 		        // Restore the count taken by the failed decrement before yielding; see
 		        // DnUProcApiEnterCriticalSection for the same pattern.
 		        System.Threading.Interlocked.Increment(ref LastErrorSema);
-		        Module1.Sleep(0);
+		        System.Threading.Thread.Sleep(0);
 	        }//while
 
 	        DnErrMsg = LastErrorMsg;
@@ -436,7 +436,7 @@ namespace DnJft
 	        while(System.Threading.Interlocked.Decrement(ref LastErrorSema)!=0)
        	    {
 		        System.Threading.Interlocked.Increment(ref LastErrorSema);
-		        Module1.Sleep(0);
+		        System.Threading.Thread.Sleep(0);
 	        }//while
 
 	        LastErrorNr = ret;
@@ -461,7 +461,7 @@ namespace DnJft
 			    if(mBase != null)
 			    {
 				    /* Delete native */
-				    Module1.delete(mBase);
+				    System.Runtime.InteropServices.NativeMemory.Free(mBase);
 				    // Nulling the pointer makes a later Dispose, fl or fm a no-op instead of a
 				    // second delete.
 				    mBase = null;
@@ -520,7 +520,7 @@ namespace DnJft
                     // Undo the failed decrement so the count returns to its prior value. Otherwise
                     // it would drift further below zero with each retry and never reach 0 again.
                     System.Threading.Interlocked.Increment(ref Sema);
-                    Module1.Sleep(0);
+                    System.Threading.Thread.Sleep(0);
                 }//while
             } // DnUProcApiEnterCriticalSection
 
@@ -562,7 +562,7 @@ namespace DnJft
 			        // Extra half of the request as headroom so slowly rising lengths do not
 			        // realloc every time, e.g. Length 100 gives 150 bytes and Length 1 gives 1.
 			        int NewSize = (int)Length + (int)(Length >> 1);
-			        byte* NewBuf = (byte*)Module1.realloc((void*)mDataBuf,(uint)NewSize);
+			        byte* NewBuf = (byte*)System.Runtime.InteropServices.NativeMemory.Realloc((void*)mDataBuf,(uint)NewSize);
 
 			        // On failure mDataBuf and mDataBufSize are left unchanged, so the old buffer
 			        // stays owned and is still freed on dispose.
@@ -599,7 +599,7 @@ namespace DnJft
      	{
 	    if(mDataBuf!=null)
 		    {
-			    Module1.free(mDataBuf);
+			    System.Runtime.InteropServices.NativeMemory.Free(mDataBuf);
 			    mDataBuf=null;
 		    }
    		    mDataBufSize=0;
@@ -611,7 +611,7 @@ namespace DnJft
 	    {
 		    if(mDataBuf!=null)
 		    {
-			    Module1.free(mDataBuf);
+			    System.Runtime.InteropServices.NativeMemory.Free(mDataBuf);
 			    mDataBuf=null;
 		    }
    		    mDataBufSize=0;
@@ -631,7 +631,7 @@ namespace DnJft
             while (System.Threading.Interlocked.Decrement(ref mLastErrorSema) != 0)
             {
                 System.Threading.Interlocked.Increment(ref mLastErrorSema);
-                Module1.Sleep(0);
+                System.Threading.Thread.Sleep(0);
             }//while
 
             DnErrorMessage = mLastErrorMsg;
@@ -655,7 +655,7 @@ namespace DnJft
 	        {
 		        if(mDataBuf != null)
 		        {
-			        Module1.free(mDataBuf);
+			        System.Runtime.InteropServices.NativeMemory.Free(mDataBuf);
 			        mDataBuf = null;
 		        }
 		        // Reset with the pointer so CheckDataBuffer reallocates rather than trusting a
