@@ -370,7 +370,7 @@ namespace DnJft
 		    return;
 	    } // public DnJftCls
 
-	    private unsafe void fl()
+	    private unsafe void DeleteBase()
 	    {
 		    if(mBase!=null)
 		    {
@@ -378,9 +378,9 @@ namespace DnJft
 			    mBase=null;
 		    }
 		    return ;
-	    }/*DnJftCls */
+	    }/* DeleteBase */
 
-	    private unsafe void fm()
+	    private unsafe void DeleteBaseOnFinalize()
 	    {
 		    if(mBase!=null)
 		    {
@@ -388,7 +388,7 @@ namespace DnJft
 			    mBase=null;
 		    }
 		    return;
-	    }/*Dispose */
+	    }/* DeleteBaseOnFinalize */
 
 	    /// <summary>
 	    /// Reports the native block address as the id. It is 0 when allocation failed or after
@@ -462,14 +462,14 @@ namespace DnJft
 			    {
 				    /* Delete native */
 				    System.Runtime.InteropServices.NativeMemory.Free(mBase);
-				    // Nulling the pointer makes a later Dispose, fl or fm a no-op instead of a
-				    // second delete.
+				    // Nulling the pointer makes a later Dispose, DeleteBase or DeleteBaseOnFinalize a
+				    // no-op instead of a second delete.
 				    mBase = null;
 			    }
 		    } // if
 		    else
 		    {
-			    fm();
+			    DeleteBaseOnFinalize();
 		    } /* else */
 	    } // Dispose
 
@@ -595,7 +595,7 @@ namespace DnJft
 		    return;
         }
 
-	    private unsafe void fn() 
+	    private unsafe void FreeDataBuf() 
      	{
 	    if(mDataBuf!=null)
 		    {
@@ -607,7 +607,7 @@ namespace DnJft
 			return;
         }
 
-	    private unsafe void fo()
+	    private unsafe void FreeDataBufOnFinalize()
 	    {
 		    if(mDataBuf!=null)
 		    {
@@ -618,7 +618,7 @@ namespace DnJft
 		     
 		    return;
 	
-	    }/* Dispose */
+	    }/* FreeDataBufOnFinalize */
 
 
 	    /// <summary>
@@ -664,7 +664,7 @@ namespace DnJft
 	        } // if
 	        else
 	        {
-		        fo();
+		        FreeDataBufOnFinalize();
 	        } /* else */
 	    } // Dispose
 
