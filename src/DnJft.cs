@@ -318,33 +318,31 @@ namespace DnJft
         /// </summary>
         private unsafe int DnJft_DeclareVarInt(String DnAlias,String DnVarName)
         {
-	        sbyte* DnAlias2 = null;
-            sbyte* DnVarName2 = null;
+	        sbyte* DnAliasAnsi = null;
+            sbyte* DnVarNameAnsi = null;
 
 	    // Malloc and convert string
         if (DnAlias != null)
         {
             // ANSI conversion: characters outside the current code page are replaced before they
             // reach native code.
-            IntPtr ptr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(DnAlias);
-            DnAlias2 = (sbyte*)ptr.ToPointer();
+            DnAliasAnsi = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(DnAlias);
         }
 
         if (DnVarName != null)
         {
-            IntPtr ptr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(DnVarName);
-            DnVarName2 = (sbyte*)ptr.ToPointer();
+            DnVarNameAnsi = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(DnVarName);
 	    }
 
         // The converted buffers are freed right after this call, so they are only valid for its
         // duration.
-        int res = DnJftNative.jft_DeclareVar(DnAlias2, DnVarName2);
+        int res = DnJftNative.jft_DeclareVar(DnAliasAnsi, DnVarNameAnsi);
 
 	    // Free converted string
-	    if (DnAlias2 != null)
-		    System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)(void*)DnAlias2);
-	    if (DnVarName2 != null)
-		    System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)(void*)DnVarName2);
+	    if (DnAliasAnsi != null)
+		    System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)DnAliasAnsi);
+	    if (DnVarNameAnsi != null)
+		    System.Runtime.InteropServices.Marshal.FreeHGlobal((IntPtr)DnVarNameAnsi);
 
         return res;
 
@@ -358,7 +356,7 @@ namespace DnJft
 	    {
             // The block is 16 bytes, and the four writes below fill offsets 0, 4, 8 and 12
             // exactly. Any new field needs a larger allocation.
-            mBase = (DnJftBase*)System.Runtime.InteropServices.NativeMemory.Alloc(Convert.ToUInt32(16));
+            mBase = (DnJftBase*)System.Runtime.InteropServices.NativeMemory.Alloc(16);
 		    if(mBase!=null)
 		    {
 			    *(int*)mBase=1;
@@ -561,8 +559,8 @@ namespace DnJft
 		        {
 			        // Extra half of the request as headroom so slowly rising lengths do not
 			        // realloc every time, e.g. Length 100 gives 150 bytes and Length 1 gives 1.
-			        int NewSize = (int)Length + (int)(Length >> 1);
-			        byte* NewBuf = (byte*)System.Runtime.InteropServices.NativeMemory.Realloc((void*)mDataBuf,(uint)NewSize);
+			        uint NewSize = Length + (Length >> 1);
+			        byte* NewBuf = (byte*)System.Runtime.InteropServices.NativeMemory.Realloc(mDataBuf,NewSize);
 
 			        // On failure mDataBuf and mDataBufSize are left unchanged, so the old buffer
 			        // stays owned and is still freed on dispose.
@@ -571,7 +569,7 @@ namespace DnJft
      	
 			        mDataBuf = NewBuf;
             		
-			        mDataBufSize = (uint)NewSize;
+			        mDataBufSize = NewSize;
 		        }
 
 		        return(0);
