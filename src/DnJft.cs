@@ -452,9 +452,9 @@ namespace DnJft
 	     * If disposing equals false, the method has been called by the
 	     * runtime from inside the finalizer and you should not reference
 	     * other objects. Only unmanaged resources can be disposed. */
-	    protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs( System.Runtime.InteropServices.UnmanagedType.U1 )] Boolean disposing)
+	    protected virtual unsafe void Dispose(bool disposing)
 	    {
-		    if( disposing != false )
+		    if( disposing )
 		    {
 			    if(mBase != null)
 			    {
@@ -647,9 +647,9 @@ namespace DnJft
 	     * If disposing equals false, the method has been called by the
 	     * runtime from inside the finalizer and you should not reference
 	     * other objects. Only unmanaged resources can be disposed. */
-        protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs( System.Runtime.InteropServices.UnmanagedType.U1 )] Boolean disposing)
+        protected virtual unsafe void Dispose(bool disposing)
         {
-	        if( disposing != false )
+	        if( disposing )
 	        {
 		        if(mDataBuf != null)
 		        {
